@@ -12,7 +12,7 @@ namespace CLines
 		{
 			// The path is relative, so files resolve against the process working directory, not
 			// the executable's folder.
-			return "data\\" + filename;
+			return System.IO.Path.Combine("data", filename);
 		}
 	}
 }
