@@ -167,16 +167,16 @@ namespace Tests
                     ((EnterName)session.manager.GetState("enterName")).Reset(12, 30, 65000);
                     session.manager.PushState("enterName");
                     session.Frames(1);
-                    User.Type(session.form, "Bobx\bb");
+                    User.Type(session.form, "Bobbington-Smythx\be");
                     User.Key(session.form, Keys.Return);
                     session.Frames(2);
                     Highscores highscores = Assert.IsType<Highscores>(session.manager.ActiveState);
-                    Assert.Equal(new[] { "1.", "Bobb", "30", "01:05", "12" }, User.Get<Label[]>(highscores, "scoresL").Skip(5).Take(5).Select(l => l.text));
+                    Assert.Equal(new[] { "1.", "Bobbington-Smythe", "30", "01:05", "12" }, User.Get<Label[]>(highscores, "scoresL").Skip(5).Take(5).Select(l => l.text));
 
                     Highscores next = new Highscores(session.gui, session.background);
                     next.LoadResources(session.manager);
                     Assert.Equal(12, next.GetHighscore());
-                    Assert.Equal("Bobb", User.Get<Label[]>(next, "scoresL")[6].text);
+                    Assert.Equal("Bobbington-S", User.Get<Label[]>(next, "scoresL")[6].text);
 
                     byte[] scores = File.ReadAllBytes("data/scores.dat");
                     scores[20] ^= 1;

@@ -73,8 +73,8 @@ namespace CLines {
                     // Writing scores
                     for(int i = 0; i < 10; i++){
                         // Each name takes exactly 12 bytes; one byte per char keeps only the low
-                        // byte, and longer names make the record longer than the fixed layout.
-                        string tempName = scores[i].name.PadRight(12, ' ');
+                        // byte, and longer names are cut to the fixed layout.
+                        string tempName = scores[i].name.PadRight(12, ' ').Substring(0, 12);
                         foreach (char c in tempName)  {
                             scoresBW.Write((byte)c);
                             // Each record field is shifted by a different amount before being
