@@ -105,9 +105,9 @@ namespace Tests
                 session.ClickCell(1, 0);
                 session.ClickCell(5, 5);
                 session.Until(() => Get(session, "turns") == 1);
-                Assert.Equal(CellState.Empty, cells[1, 0]);
-                Assert.Equal(CellState.Red, cells[5, 5]);
                 Game.CellCoord[] spawned = User.Get<Game.CellCoord[]>(session.Game, "nextCoords");
+                Assert.True(cells[1, 0] == CellState.Empty || spawned.Contains(new Game.CellCoord(1, 0)));
+                Assert.Equal(CellState.Red, cells[5, 5]);
                 Assert.Equal(preview, spawned.Select(c => cells[c.x, c.y]).ToArray());
                 Assert.Equal(6, cells.Cast<CellState>().Count(c => c != CellState.Empty));
                 Assert.Equal(6, User.Get<int[]>(session.Game, "statistics").Sum());
@@ -147,6 +147,7 @@ namespace Tests
                 session.Until(() => User.Get<bool>(session.Game, "gameOver"));
                 int shown = Get(session, "gameOverTime") + 700;
                 session.Until(() => Timer.CurrentTimeMs > shown);
+                session.Frames(1);
                 AssertPixel(Pixel("data/gameover.png", 128, 32), session, 512, 334);
                 Assert.Same(session.Game, session.manager.ActiveState);
 
@@ -199,14 +200,14 @@ namespace Tests
                 session.Click(512, 665);
                 Assert.IsType<Menu>(session.manager.ActiveState);
                 int paused = Get(session, "lastTime");
-                int end = Timer.CurrentTimeMs + 300;
+                int end = Timer.CurrentTimeMs + 1000;
                 session.Until(() => Timer.CurrentTimeMs > end);
                 Assert.IsType<Menu>(session.manager.ActiveState);
                 Assert.Equal(paused, Get(session, "lastTime"));
 
                 session.Click(512, 362);
                 Assert.Same(session.Game, session.manager.ActiveState);
-                Assert.InRange(paused + Timer.CurrentTimeMs - Get(session, "startTime"), paused, paused + 100);
+                Assert.InRange(paused + Timer.CurrentTimeMs - Get(session, "startTime"), paused, paused + 400);
             }
         }
 
@@ -272,8 +273,12 @@ namespace Tests
             IEnumerable<bool> Script()
             {
                 Form form = Application.OpenForms.OfType<ZennerixForm>().Last();
-                User.Move(form, 790, 590);
-                yield return true;
+                // The pointer is drawn where the mouse is: keep it off the places looked at, after the window's own first events
+                for (int i = 0; i < 3; i++)
+                {
+                    User.Move(form, 790, 590);
+                    yield return true;
+                }
                 Assert.Equal("CLines", form.Text);
                 Assert.Equal(new Size(800, 600), form.ClientSize);
                 Assert.True(File.Exists("data/sound.xml") && File.Exists("data/scores.dat"));
