@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.IO;
 using System.Windows.Forms;
 using JalleZo.Common;
 using JalleZo.Graphics;
@@ -19,10 +18,7 @@ namespace Tests
         public void InitializedControlPaintsThroughItsDriver()
         {
             Data.Enter();
-            VideoSettings settings = new VideoSettings();
-            settings.backBufferWidth = 640;
-            settings.backBufferHeight = 480;
-            SettingsSerializer<VideoSettings>.Serialize(new FileStream("video.xml", FileMode.Create), ref settings);
+            VideoSettings settings = Data.Video("video.xml", 640, 480, false);
             using (Form form = new Form())
             {
                 ZennerixControl fromFile = new ZennerixControl(), fromSettings = new ZennerixControl();
@@ -48,10 +44,8 @@ namespace Tests
             Assert.Throws<ZennerixException>(() => control.Driver);
             Paint(control);
             Assert.Throws<ZennerixException>(() => control.Initialize("missing.xml"));
-            VideoSettings settings = new VideoSettings();
-            settings.fullscreen = true;
+            VideoSettings settings = Data.Video("video.xml", 1024, 768, true);
             Assert.Throws<ZennerixException>(() => control.Initialize(settings));
-            SettingsSerializer<VideoSettings>.Serialize(new FileStream("video.xml", FileMode.Create), ref settings);
             Assert.Throws<ZennerixException>(() => control.Initialize("video.xml"));
             Assert.Throws<ZennerixException>(() => control.Driver);
         }

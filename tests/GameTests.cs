@@ -260,10 +260,7 @@ namespace Tests
         public void ProgramStartsAtTheMenuAndExitEndsIt()
         {
             Data.Enter();
-            VideoSettings settings = new VideoSettings();
-            settings.backBufferWidth = 800;
-            settings.backBufferHeight = 600;
-            SettingsSerializer<VideoSettings>.Serialize(new FileStream("data/video.xml", FileMode.Create), ref settings);
+            Data.Video("data/video.xml", 800, 600, false);
             Sound music = null;
             Bitmap back = null;
             ProgramRun.Run(Script());

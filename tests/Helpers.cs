@@ -73,6 +73,17 @@ namespace Tests
             Environment.CurrentDirectory = dir;
             return dir;
         }
+
+        /// <summary>Writes video settings of that size into the file, as the program does</summary>
+        public static VideoSettings Video(string file, int width, int height, bool fullscreen)
+        {
+            VideoSettings settings = new VideoSettings();
+            settings.backBufferWidth = width;
+            settings.backBufferHeight = height;
+            settings.fullscreen = fullscreen;
+            SettingsSerializer<VideoSettings>.Serialize(new FileStream(file, FileMode.Create), ref settings);
+            return settings;
+        }
     }
 
     /// <summary>The engine's services on a window, as Program sets them up</summary>
