@@ -182,7 +182,9 @@ namespace Tests
                     byte[] scores = File.ReadAllBytes("data/scores.dat");
                     scores[20] ^= 1;
                     File.WriteAllBytes("data/scores.dat", scores);
-                    Assert.Throws<ZennerixException>(() => new Highscores(session.gui, session.background).LoadResources(session.manager));
+                    Highscores reset = new Highscores(session.gui, session.background);
+                    reset.LoadResources(session.manager);
+                    Assert.Equal(0, reset.GetHighscore());
                     Assert.Contains("Corrupted scores file!", File.ReadAllText("data/log.txt"));
                 }
                 finally
@@ -208,6 +210,26 @@ namespace Tests
                 session.Click(512, 362);
                 Assert.Same(session.Game, session.manager.ActiveState);
                 Assert.InRange(paused + Timer.CurrentTimeMs - Get(session, "startTime"), paused, paused + 400);
+            }
+        }
+
+        [Fact]
+        public void NewGameAfterBackKeepsNothingOfTheMoveLeft()
+        {
+            using (Session session = NewGame())
+            {
+                Arrange(session, (0, 0, CellState.Blue));
+                session.ClickCell(0, 0);
+                session.ClickCell(8, 8);
+                session.Click(512, 665);
+                session.Click(512, 432);
+                session.Frames(2);
+                Arrange(session);
+                session.ClickCell(4, 4);
+                int end = Timer.CurrentTimeMs + 1600;
+                session.Until(() => Timer.CurrentTimeMs > end);
+                Assert.Equal(0, session.Cells.Cast<CellState>().Count(c => c != CellState.Empty));
+                Assert.Equal(0, User.Get<int[]>(session.Game, "statistics").Sum());
             }
         }
 

@@ -392,6 +392,14 @@ namespace CLines
 
 			gameOver = false;
 			gameOverTime = 0;
+
+			// No selection, move or fade of the last game carries over to the new board.
+			selected.x = -1;
+			selected.y = -1;
+			animator = new RectAnimator(0);
+			wasAnimatorActive = false;
+			fadeInStart = -1000;
+			fadeOutStart = -1000;
 		}
 
 		/// <summary>

@@ -130,8 +130,10 @@ namespace CLines {
                     // Check length of file
                     FileStream fs = new FileStream(Directories.GetPath("scores.dat"), FileMode.Open);
                     // Any file that is not exactly 256 bytes is rejected before decryption.
-                    if (fs.Length != 256)
+                    if (fs.Length != 256) {
+                        fs.Close();
                         throw new ZennerixException("Corrupted scores file!");
+                    }
                     // Read in data,
                     BinaryReader br = new BinaryReader(fs);
                     MemoryStream ms = new MemoryStream(256);
@@ -255,8 +257,14 @@ namespace CLines {
                 scores[i].score = 0;
             }
             if (File.Exists(Directories.GetPath("scores.dat"))) {
-                // A corrupt or wrong-sized file throws here and is not caught in this method.
-                ReadScores();
+                // A corrupt or wrong-sized file resets the scores to the ten blank entries.
+                try {
+                    ReadScores();
+                }catch {
+                    Logger.Send("Unable to read scores. Scores are reset");
+                    for (int i = 0; i < 10; i++)
+                        scores[i] = new Score("", 0, 0, 0);
+                }
             }
             else {
                 try {

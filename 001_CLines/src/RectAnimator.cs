@@ -52,12 +52,12 @@ namespace CLines
 
         public bool IsActive(int time)
         {
-            if (keys.Length == 0)
+            if (keysSet == 0)
                 return false;
 
-            // Active only from the first key's time through the last key's time, both ends
+            // Active only from the first key's time through the last key added, both ends
             // included.
-            return keys[0].time <= time && time <= keys[keys.Length-1].time;
+            return keys[0].time <= time && time <= keys[keysSet-1].time;
         }
 
         public void AddKey(URect pos, int time)
