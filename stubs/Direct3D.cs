@@ -27,7 +27,7 @@ namespace Microsoft.DirectX.Direct3D
     {
         Position = 0x2, Transformed = 0x4, Normal = 0x10, Diffuse = 0x40,
         Texture1 = 0x100, Texture2 = 0x200, Texture3 = 0x300, Texture4 = 0x400,
-        Texture5 = 0x500, Texture6 = 0x600, Texture7 = 0x700, Texture8 = 0x800
+        Texture5 = 0x500, Texture6 = 0x600, Texture7 = 0x700, Texture8 = 0x800, TextureCountMask = 0xF00
     }
 
     public class PresentParameters

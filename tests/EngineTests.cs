@@ -99,7 +99,7 @@ namespace Tests
                 byte[] vertexData = new byte[72], indexData = { 0, 0, 1, 0, 2, 0 };
                 for (int i = 0; i < vertexData.Length; i++)
                     vertexData[i] = (byte)i;
-                VertexBuffer vertices = new VertexBuffer(engine.driver.GDevice, 72, VertexFormats.Position | VertexFormats.Normal);
+                VertexBuffer vertices = new VertexBuffer(engine.driver.GDevice, 72, VertexFormats.Position | VertexFormats.Normal | VertexFormats.Texture3);
                 vertices.SetData(vertexData, 0, LockFlags.None);
                 IndexBuffer indices = new IndexBuffer(engine.driver.GDevice, 6, true);
                 indices.SetData(indexData, 0, LockFlags.None);
@@ -107,13 +107,15 @@ namespace Tests
 
                 LoadedMesh mesh = new LoadedMesh("data/saved.cmf");
                 Assert.Equal(24, mesh.Stride);
-                Assert.Equal(VertexFormats.Position | VertexFormats.Normal, mesh.Vertices.Description.VertexFormat);
+                Assert.Equal(VertexFormats.Position | VertexFormats.Normal | VertexFormats.Texture3, mesh.Vertices.Description.VertexFormat);
                 Assert.Equal(vertexData, Bytes(mesh.Vertices));
                 Assert.True(mesh.Indices.Description.Is16BitIndices);
                 Assert.Equal(indexData, Bytes(mesh.Indices));
+                mesh.Save("data/saved.cmf");
 
                 File.WriteAllBytes("data/bad.cmf", new byte[32]);
                 Assert.Throws<ZennerixException>(() => new Mesh("data/bad.cmf"));
+                File.WriteAllBytes("data/bad.cmf", new byte[32]);
             }
         }
 
@@ -131,6 +133,9 @@ namespace Tests
                     effect.SetValue("world", world);
                     Assert.Equal(world, effect.D3DEffect.GetValue(effect.GetParameter("world")));
                     Assert.NotNull(effect.GetParameter("color"));
+                    File.WriteAllText("data/two.fx", "technique First { pass P0 {} } technique Second { pass P0 {} }");
+                    new Effect("data/two.fx");
+                    Assert.Contains("Technique First selected", File.ReadAllText("effect.log"));
 
                     Assert.Throws<ZennerixException>(() => new Effect("data/missing.fx"));
                     Assert.Contains("Effect compilation failed", File.ReadAllText("effect.log"));

@@ -70,7 +70,15 @@ namespace JalleZo.Graphics
             // No resolver, so external references in the font file are not fetched.
             fontReader.XmlResolver = null;
             font = new XmlDocument();
-            font.Load(fontReader);
+            try
+            {
+                font.Load(fontReader);
+            }
+            finally
+            {
+                // Closing the XML reader closes the stream reader and the file under it.
+                fontReader.Close();
+            }
 
             // Expects exactly one node before <font>; a file starting directly with <font> fails
             // this check.

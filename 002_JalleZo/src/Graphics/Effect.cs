@@ -63,9 +63,9 @@ namespace JalleZo.Graphics
                 throw new ZennerixException("Effect compilation failed");
             }
 
-            //Select first possible technique
+            //Select first possible technique; the search from null starts at technique 0 itself
             technique = d3dEffect.GetTechnique(0);
-            EffectHandle handle = d3dEffect.FindNextValidTechnique(technique);
+            EffectHandle handle = d3dEffect.FindNextValidTechnique(null);
 
             if (handle != null)
                 technique = handle;

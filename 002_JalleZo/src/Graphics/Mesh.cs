@@ -78,23 +78,24 @@ namespace JalleZo.Graphics
             writer.Write(transformed);
 
             byte texCoordsCount = 0;
-            // Only the first matching texture flag is recorded, giving a single count from 1 to 8,
-            // or 0 when none is set.
-            if ((vertices.Description.VertexFormat & VertexFormats.Texture1) != 0)
+            // The texture flags are counts packed in one field, not single bits, so the whole field
+            // is compared, giving a count from 1 to 8, or 0 when none is set.
+            VertexFormats textureFormat = vertices.Description.VertexFormat & VertexFormats.TextureCountMask;
+            if (textureFormat == VertexFormats.Texture1)
                 texCoordsCount = 1;
-            else if ((vertices.Description.VertexFormat & VertexFormats.Texture2) != 0)
+            else if (textureFormat == VertexFormats.Texture2)
                 texCoordsCount = 2;
-            else if ((vertices.Description.VertexFormat & VertexFormats.Texture3) != 0)
+            else if (textureFormat == VertexFormats.Texture3)
                 texCoordsCount = 3;
-            else if ((vertices.Description.VertexFormat & VertexFormats.Texture4) != 0)
+            else if (textureFormat == VertexFormats.Texture4)
                 texCoordsCount = 4;
-            else if ((vertices.Description.VertexFormat & VertexFormats.Texture5) != 0)
+            else if (textureFormat == VertexFormats.Texture5)
                 texCoordsCount = 5;
-            else if ((vertices.Description.VertexFormat & VertexFormats.Texture6) != 0)
+            else if (textureFormat == VertexFormats.Texture6)
                 texCoordsCount = 6;
-            else if ((vertices.Description.VertexFormat & VertexFormats.Texture7) != 0)
+            else if (textureFormat == VertexFormats.Texture7)
                 texCoordsCount = 7;
-            else if ((vertices.Description.VertexFormat & VertexFormats.Texture8) != 0)
+            else if (textureFormat == VertexFormats.Texture8)
                 texCoordsCount = 8;
 
             writer.Write(texCoordsCount);
@@ -160,7 +161,10 @@ namespace JalleZo.Graphics
 
             //Read magic
             if (reader.ReadInt32() != magic)
+            {
+                reader.Close();
                 throw new ZennerixException("Not a cmf file!");
+            }
 
             // The file layout is read back in the same order Save writes it; the four flag bytes,
             // texture count, stride and vertex count follow at this offset.
@@ -223,6 +227,7 @@ namespace JalleZo.Graphics
                 indicesCount = reader.ReadInt32();
                 indexBuffer = reader.ReadBytes(is16Bit ? indicesCount * 2 : indicesCount * 4);
             }
+            reader.Close();
 
             // The resource name is the path up to the last dot; a file name without a dot makes
             // LastIndexOf return -1 and Substring throw.
