@@ -63,11 +63,11 @@ namespace Tests
         public static string Enter()
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "001_CLines")))
+            while (!Directory.Exists(Path.Combine(root, "CLines")))
                 root = Path.GetDirectoryName(root);
             string dir = Path.Combine(Path.GetTempPath(), "clines-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(dir, "data"));
-            foreach (string file in Directory.GetFiles(Path.Combine(root, "001_CLines", "data")))
+            foreach (string file in Directory.GetFiles(Path.Combine(root, "CLines", "data")))
                 if (!file.EndsWith(".xml") && !file.EndsWith(".dat") && !file.EndsWith(".txt"))
                     File.Copy(file, Path.Combine(dir, "data", Path.GetFileName(file)));
             Environment.CurrentDirectory = dir;
