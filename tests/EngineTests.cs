@@ -145,7 +145,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Logger.DettachListener(log);
+                    Logger.DetachListener(log);
                 }
             }
         }
@@ -157,7 +157,7 @@ namespace Tests
             FileLogListener log = new FileLogListener("log.txt", "log.txt");
             Logger.AttachListener(log);
             Logger.Send("first");
-            Logger.DettachListener(log);
+            Logger.DetachListener(log);
             Logger.Send("second");
             string[] lines = File.ReadAllLines("log.txt");
             Assert.Equal("first", lines[lines.Length - 1]);

@@ -83,7 +83,7 @@ namespace Tests
                 }
                 Assert.Equal(new[] { "00:00", "0", "0", "0" }, new[] { "timeVal", "turnsVal", "scoreVal", "highscoreVal" }.Select(l => User.Get<Label>(game, l).text));
 
-                URect cell = Game.GetSreenRectFromCellCoord(balls[0].X, balls[0].Y);
+                URect cell = Game.GetScreenRectFromCellCoord(balls[0].X, balls[0].Y);
                 AssertPixel(Pixel("data/balls.png", ((int)cells[balls[0].X, balls[0].Y] - 1) * 64 + 32, 32), session, cell.pos.X + 32, cell.pos.Y + 32);
             }
         }
@@ -189,7 +189,7 @@ namespace Tests
                 }
                 finally
                 {
-                    Logger.DettachListener(log);
+                    Logger.DetachListener(log);
                 }
             }
         }

@@ -174,7 +174,7 @@ namespace Tests
         /// <summary>Left click on a board cell</summary>
         public void ClickCell(int x, int y)
         {
-            URect cell = Game.GetSreenRectFromCellCoord(x, y);
+            URect cell = Game.GetScreenRectFromCellCoord(x, y);
             Click(cell.pos.X + 32, cell.pos.Y + 32);
         }
 

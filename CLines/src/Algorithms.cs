@@ -400,7 +400,7 @@ namespace CLines
                 int time = Timer.CurrentTimeMs;
                 foreach (Game.CellCoord c in path)
                 {
-                    URect pos = Game.GetSreenRectFromCellCoord(c);
+                    URect pos = Game.GetScreenRectFromCellCoord(c);
                     anim.AddKey(pos, time);
                     time += 80;
                 }

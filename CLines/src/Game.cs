@@ -131,15 +131,15 @@ namespace CLines
 		/// <summary>
 		/// Get game board screen rectangle from cell coordinates
 		/// </summary>
-		public static URect GetSreenRectFromCellCoord(CellCoord coord)
+		public static URect GetScreenRectFromCellCoord(CellCoord coord)
 		{
-			return GetSreenRectFromCellCoord(coord.x, coord.y);
+			return GetScreenRectFromCellCoord(coord.x, coord.y);
 		}
 
 		/// <summary>
 		/// Get game board screen rectangle from cell coordinates
 		/// </summary>
-		public static URect GetSreenRectFromCellCoord(int x, int y)
+		public static URect GetScreenRectFromCellCoord(int x, int y)
 		{
 			// Each cell is 64 px with a 2 px border before it. For example, x = 0 gives 214 + 2 =
 			// 216, and x = 8 gives 214 + 18 + 512 = 744, ending at 808 inside the 810 px board
@@ -587,7 +587,7 @@ namespace CLines
 				URect rect;
 				foreach (CellCoord coord in fadeOut)
 				{
-					rect = GetSreenRectFromCellCoord(coord);
+					rect = GetScreenRectFromCellCoord(coord);
 					sprite.Draw(balls, ballsSheet.GetSpriteRect((int)fadeOutColors[i++] - 1),
 						rect, color);
 				}
@@ -688,18 +688,18 @@ namespace CLines
 				{
 					if (cells[x, y] != CellState.Empty)
 					{
-						URect rect = GetSreenRectFromCellCoord(x, y);
+						URect rect = GetScreenRectFromCellCoord(x, y);
 
 						// Animate Ball if selected
 						if (x == selected.x && y == selected.y)
 						{
 							// The selected ball pulses by up to ±2 px around its cell, with a
 							// period of about 628 ms.
-							float x2 = (float)Math.Sin(Timer.CurrentTimeMs / 100f) * 2;
-							rect.pos.X -= x2;
-							rect.pos.Y -= x2;
-							rect.size.X += x2 * 2;
-							rect.size.Y += x2 * 2;
+							float pulse = (float)Math.Sin(Timer.CurrentTimeMs / 100f) * 2;
+							rect.pos.X -= pulse;
+							rect.pos.Y -= pulse;
+							rect.size.X += pulse * 2;
+							rect.size.Y += pulse * 2;
 						}
 
 						// draw cell
@@ -726,7 +726,7 @@ namespace CLines
 
 				for (int i = 0; i < 3; ++i)
 				{
-					URect rect = GetSreenRectFromCellCoord(nextCoords[i]);
+					URect rect = GetScreenRectFromCellCoord(nextCoords[i]);
 					sprite.Draw(balls, ballsSheet.GetSpriteRect((int)nextCells[i] - 1),
 						rect, color);
 				}
@@ -765,7 +765,7 @@ namespace CLines
 			// draw pointer if valid coord
 			if (ValidCoord(mouseCellX, mouseCellY))
 			{
-				URect rect = GetSreenRectFromCellCoord(mouseCellX, mouseCellY);
+				URect rect = GetScreenRectFromCellCoord(mouseCellX, mouseCellY);
 				sprite.Draw(marker, rect);
 			}
 		}
@@ -776,10 +776,10 @@ namespace CLines
 		private void HandleMouse(out int mouseCellX, out int mouseCellY)
 		{
 			// see if mouse is over cell
-			CellCoord selected2 = GetSelectedCell(GameServices.mouse.absoluteX,
+			CellCoord mouseCell = GetSelectedCell(GameServices.mouse.absoluteX,
 				GameServices.mouse.absoluteY);
-			mouseCellX = selected2.x;
-			mouseCellY = selected2.y;
+			mouseCellX = mouseCell.x;
+			mouseCellY = mouseCell.y;
 
 			// Clicks are ignored during a move, during a spawn fade-in, and after game over, so
 			// cells is not changed mid-animation.
@@ -788,13 +788,13 @@ namespace CLines
 				Timer.CurrentTimeMs > fadeInStart + fadeInLength && !gameOver)
 			{
 				// selected cell
-				if (ValidCoord(selected) && ValidCoord(selected2))
+				if (ValidCoord(selected) && ValidCoord(mouseCell))
 				{
 					// user clicks a new position -> animate it
 					if (selected.x != mouseCellX || selected.y != mouseCellY)
 					{
 						// use pathfinding algorithm
-						algorithms.Init(cells, selected, selected2);
+						algorithms.Init(cells, selected, mouseCell);
 						if (algorithms.FindPath())
 						{
 							// play animation
@@ -802,17 +802,17 @@ namespace CLines
 							// The source cell is emptied at once so it is not drawn twice. The
 							// ball's colour lives on in selectedColor.
 							cells[selected.x, selected.y] = CellState.Empty;
-							dest = selected2;
+							dest = mouseCell;
 						}
 					}
 				}
 
 				// select new cell
-				if (ValidCoord(selected2) &&
+				if (ValidCoord(mouseCell) &&
 					cells[mouseCellX, mouseCellY] != CellState.Empty)
 				{
 					selectedColor = (int)cells[mouseCellX, mouseCellY];
-					selected = selected2;
+					selected = mouseCell;
 				}
 			}
 		}

@@ -110,7 +110,7 @@ namespace CLines {
                 }
                 form.VideoDriver.Dispose();
                 soundManager.Dispose();
-                Logger.DettachListener(logFile);
+                Logger.DetachListener(logFile);
             }
             catch (Exception e) {
                 Logger.Send("Critical error:");

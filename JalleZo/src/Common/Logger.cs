@@ -18,9 +18,9 @@ namespace JalleZo.Common
         }
 
         /// <summary>
-        /// Dettaches listener
+        /// Detaches listener
         /// </summary>
-        public static void DettachListener(FileLogListener listener)
+        public static void DetachListener(FileLogListener listener)
         {
             listeners.Remove(listener);
         }
