@@ -14,11 +14,6 @@ namespace CLines
     {
         private enum Direction {Up, Down, Left, Right};
 
-        private const int ballSize = 64;
-        private const int boardSize = 596;
-        private const int boardX = 214;
-        private const int boardY = 36;
-
         /// <summary>
         /// Empty cells start at 1000000 so that any real distance is smaller, and blocked cells
         /// hold -1; Search only relaxes cells whose value is larger than the current value plus

@@ -144,9 +144,8 @@ namespace CLines
 			// Each cell is 64 px with a 2 px border before it. For example, x = 0 gives 214 + 2 =
 			// 216, and x = 8 gives 214 + 18 + 512 = 744, ending at 808 inside the 810 px board
 			// edge.
-			URect rect = new URect(boardX + 2 * (x + 1) + x * ballSize,
+			return new URect(boardX + 2 * (x + 1) + x * ballSize,
 				boardY + 2 * (y + 1) + y * ballSize, ballSize, ballSize);
-			return rect;
 		}
 
 		/// <summary>

@@ -53,9 +53,8 @@ namespace CLines {
         public Slider CreateSlider(URect position) {
             // The slider texture holds two 16x32 thumb images on its lower row and a 256x32 track
             // across the top row.
-            Slider temp = guiManager.CreateSlider(sliderTexture, new Rectangle(0, 32, 16, 32), new Rectangle(16, 32, 16, 32),
+            return guiManager.CreateSlider(sliderTexture, new Rectangle(0, 32, 16, 32), new Rectangle(16, 32, 16, 32),
                                         new Rectangle(0, 0, 256, 32), position, buttonSound);
-            return temp;
         }
 
         public Label CreateLabel(URect position, string text) {

@@ -99,14 +99,11 @@ namespace CLines {
                     // Writing encrypted data
                     FileStream fs = new FileStream(Directories.GetPath("scores.dat"), FileMode.Create);
                     BinaryWriter bw = new BinaryWriter(fs);
-                    uint[] data = new uint[2];
                     // Each 8-byte block goes through 8 rounds, each with two half-steps; sum
                     // advances by delta every round.
                     for (int i = 0; i < 32; i++) {
-                        data[0] = (uint)scoresBR.ReadInt32();
-                        data[1] = (uint)scoresBR.ReadInt32();
-                        uint a = data[0];
-                        uint b = data[1];
+                        uint a = (uint)scoresBR.ReadInt32();
+                        uint b = (uint)scoresBR.ReadInt32();
                         uint sum = 0u, delta = 0x9e3779b9;
                         for (int j = 0; j < 8; j++) {
                             a += (b << 4 ^ b >> 5) + b
@@ -115,9 +112,8 @@ namespace CLines {
                             b += (a << 4 ^ a >> 5) + a
                                  ^ sum + key[(sum >> 11) & 3];
                         }
-                        data[0] = a; data[1] = b;
-                        bw.Write(data[0]);
-                        bw.Write(data[1]);
+                        bw.Write(a);
+                        bw.Write(b);
                     }
                     scoresBW.Close();
                     scoresBR.Close();
@@ -139,13 +135,10 @@ namespace CLines {
                     MemoryStream ms = new MemoryStream(256);
                     BinaryWriter scoresBW = new BinaryWriter(ms);
                     BinaryReader scoresBR = new BinaryReader(ms);
-                    uint[] data = new uint[2];
                     // Decrypt
                     for (int i = 0; i < 32; i++) {
-                        data[0] = (uint)br.ReadInt32();
-                        data[1] = (uint)br.ReadInt32();
-                        uint a = data[0];
-                        uint b = data[1];
+                        uint a = (uint)br.ReadInt32();
+                        uint b = (uint)br.ReadInt32();
                         // Decryption starts with sum at delta * 8 and runs the rounds backwards,
                         // undoing each half-step in reverse order.
                         uint delta = 0x9e3779b9, sum = delta * 8;
@@ -156,9 +149,8 @@ namespace CLines {
                             a -= (b << 4 ^ b >> 5) + b
                                  ^ sum + key[sum & 3];
                         }
-                        data[0] = a; data[1] = b;
-                        scoresBW.Write(data[0]);
-                        scoresBW.Write(data[1]);
+                        scoresBW.Write(a);
+                        scoresBW.Write(b);
                     }
                     br.Close();
                     scoresBR.BaseStream.Seek(0, SeekOrigin.Begin);
@@ -195,7 +187,7 @@ namespace CLines {
                         // Rows start at index 5 because labels 0 to 4 are the column headers; row
                         // i uses labels i*5 to i*5+4.
                         int offset = i * 5;
-                        scoresL[offset].text = (i).ToString() + ".";
+                        scoresL[offset].text = i.ToString() + ".";
                         scoresL[offset + 1].text = scores[i - 1].name;
                         scoresL[offset + 2].text = scores[i - 1].turns.ToString();
                         scoresL[offset + 3].text = Timer.TimeToString(scores[i - 1].time);

@@ -52,8 +52,8 @@ namespace CLines
             musicVolume = gui.CreateSlider(new URect(512, 250, 256, 32));
             // The sound manager uses 0 to 100 while sliders use 0 to 1; for example, a volume of
             // 75 becomes 0.75, and OK multiplies by 100 and truncates back.
-            effectsVolume.value = (float)GameServices.soundManager.EffectsVolume/100.0f;
-            musicVolume.value = (float)GameServices.soundManager.MusicVolume/100.0f;
+            effectsVolume.value = GameServices.soundManager.EffectsVolume/100.0f;
+            musicVolume.value = GameServices.soundManager.MusicVolume/100.0f;
             resolution = gui.CreateLabel(new URect(384, 350, 256, 64), "Resolution:");
             res640 = gui.CreateStateButton(new URect(96, 418, 256, 64), "640x480");
             res640.state = videoSettings.backBufferWidth == 640;

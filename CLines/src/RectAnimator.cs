@@ -97,7 +97,7 @@ namespace CLines
             // Fraction of the way through the segment; for example, keys at 1000 and 1080 with
             // time 1040 give 0.5. Two keys at the same time would divide by zero here, but a
             // matching earlier segment is found first unless that pair is the first match.
-            float state = (float)(time - lowKey.time)/(float)(highKey.time - lowKey.time);
+            float state = (float)(time - lowKey.time)/(highKey.time - lowKey.time);
 
             return lowKey + (highKey - lowKey)*state;
         }

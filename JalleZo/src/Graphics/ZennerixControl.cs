@@ -88,8 +88,7 @@ namespace JalleZo.Graphics
             if (!File.Exists(settingsFile))
                 throw new ZennerixException("Settings file " + settingsFile + " doesn't exist");
 
-            VideoSettings settings;
-            settings = VideoSettings.FromFile(settingsFile);
+            VideoSettings settings = VideoSettings.FromFile(settingsFile);
 
             // Embedded rendering is windowed only; fullscreen settings are rejected before a
             // device is made.
